@@ -16,7 +16,7 @@ namespace icecastSource
         /// <summary>
         /// Native handle from shout_new. Every call on this wrapper passes it back to the library.
         /// </summary>
-        private readonly int _instance;
+        private readonly IntPtr _instance;
         public const string INFO_BITRATE = "bitrate";
         public const string INFO_SAMPLERATE = "samplerate";
         public const string INFO_CHANNELS = "channels";
@@ -61,151 +61,151 @@ namespace icecastSource
         static extern void shout_shutdown();
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern string shout_version(int major, int minor, int patch);
+        static extern IntPtr shout_version(int major, int minor, int patch);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_new();
+        static extern IntPtr shout_new();
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern void shout_free(int instance);
+        static extern void shout_free(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        internal static extern IntPtr shout_get_error(int instance);
+        internal static extern IntPtr shout_get_error(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl)]
-        static extern int shout_get_errno(int instance);
+        static extern int shout_get_errno(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_get_connected(int instance);
+        static extern int shout_get_connected(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_host(int instance, IntPtr host);
+        static extern int shout_set_host(IntPtr instance, IntPtr host);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_get_host(int instance);
+        static extern IntPtr shout_get_host(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_port(int instance, int port);
+        static extern int shout_set_port(IntPtr instance, int port);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_get_port(int instance);
+        static extern int shout_get_port(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_password(int instance, string password);
+        static extern int shout_set_password(IntPtr instance, string password);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_get_password(int instance);
+        static extern IntPtr shout_get_password(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_mount(int instance, string mount);
+        static extern int shout_set_mount(IntPtr instance, string mount);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_get_mount(int instance);
+        static extern IntPtr shout_get_mount(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_name(int instance, string name);
+        static extern int shout_set_name(IntPtr instance, string name);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_get_name(int instance);
+        static extern IntPtr shout_get_name(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_url(int instance, string url);
+        static extern int shout_set_url(IntPtr instance, string url);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_get_url(int instance);
+        static extern IntPtr shout_get_url(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_genre(int instance, string genre);
+        static extern int shout_set_genre(IntPtr instance, string genre);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_get_genre(int instance);
+        static extern IntPtr shout_get_genre(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_user(int instance, string username);
+        static extern int shout_set_user(IntPtr instance, string username);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_get_user(int instance);
+        static extern IntPtr shout_get_user(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_agent(int instance, string agent);
+        static extern int shout_set_agent(IntPtr instance, string agent);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_get_agent(int instance);
+        static extern IntPtr shout_get_agent(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_description(int instance, string description);
+        static extern int shout_set_description(IntPtr instance, string description);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_get_description(int instance);
+        static extern IntPtr shout_get_description(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_dumpfile(int instance, string dumpfile);
+        static extern int shout_set_dumpfile(IntPtr instance, string dumpfile);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_get_dumpfile(int instance);
+        static extern IntPtr shout_get_dumpfile(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_audio_info(int instance, string key, string value);
+        static extern int shout_set_audio_info(IntPtr instance, string key, string value);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_get_audio_info(int instance, string key);
+        static extern IntPtr shout_get_audio_info(IntPtr instance, string key);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_public(int instance, int isPublic);
+        static extern int shout_set_public(IntPtr instance, int isPublic);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_get_public(int instance);
+        static extern int shout_get_public(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_format(int instance, int format);
+        static extern int shout_set_format(IntPtr instance, int format);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_get_format(int instance);
+        static extern int shout_get_format(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_protocol(int instance, int protocol);
+        static extern int shout_set_protocol(IntPtr instance, int protocol);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_get_protocol(int instance);
+        static extern int shout_get_protocol(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_nonblocking(int instance, int isNonBlocking);
+        static extern int shout_set_nonblocking(IntPtr instance, int isNonBlocking);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_get_nonblocking(int instance);
+        static extern int shout_get_nonblocking(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_open(int instance);
+        static extern int shout_open(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_close(int instance);
+        static extern int shout_close(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_send(int instance, byte[] data, int length);
+        static extern int shout_send(IntPtr instance, byte[] data, int length);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_send_raw(int instance, byte[] data, int length);
+        static extern int shout_send_raw(IntPtr instance, byte[] data, int length);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_queuelen(int instance);
+        static extern int shout_queuelen(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern void shout_sync(int instance);
+        static extern void shout_sync(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_delay(int instance);
+        static extern int shout_delay(IntPtr instance);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_metadata_new();
+        static extern IntPtr shout_metadata_new();
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_set_metadata(int instance, int instanceMeta);
+        static extern int shout_set_metadata(IntPtr instance, IntPtr instanceMeta);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern int shout_metadata_add(int instanceMeta, string key, string value);
+        static extern int shout_metadata_add(IntPtr instanceMeta, string key, string value);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern void shout_metadata_free(int instanceMeta);
+        static extern void shout_metadata_free(IntPtr instanceMeta);
         #endregion
 
         /// <summary>
@@ -248,7 +248,7 @@ namespace icecastSource
         /// </summary>
         public static string GetVersion()
         {
-            return shout_version(0, 0, 0);
+            return Marshal.PtrToStringAnsi(shout_version(0, 0, 0));
         }
 
         /// <summary>
@@ -452,7 +452,7 @@ namespace icecastSource
         /// </summary>
         public void SetMeta(string key, string value)
         {
-            int instanceMeta = shout_metadata_new();
+            IntPtr instanceMeta = shout_metadata_new();
             // When the add fails, the set is freed before throwing. The error text still comes
             // from the stream handle, not the metadata set.
             if (shout_metadata_add(instanceMeta, key, value) != 0) { shout_metadata_free(instanceMeta); throw new IOException(GetError()); }
