@@ -22,7 +22,8 @@ fi
 hash=$(md5sum "$www/update.exe" | cut -d' ' -f1)
 echo "{\"update.exe\": \"$hash\", \"SettingsLauncher\": {\"Version\": \"$version\"}}" > "$www/settings.json"
 
-if ! pgrep -f 's_server -accept 127.0.0.1:443' >/dev/null; then
+if ! pgrep -f "s_server -accept 127.0.0.1:443 -cert $cert/cert.pem" >/dev/null; then
+  pkill -f 's_server -accept 127.0.0.1:443' || true
   cd "$here/www"
   nohup openssl s_server -accept 127.0.0.1:443 -cert "$cert/cert.pem" -key "$cert/key.pem" -WWW -quiet >/dev/null 2>&1 &
   for i in $(seq 50); do
