@@ -15,6 +15,8 @@ grep -q 'updates.example radio.example' /etc/hosts || echo '127.0.0.1 updates.ex
 if [ ! -f "$cert/cert.pem" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=updates.example \
     -addext subjectAltName=DNS:updates.example -keyout "$cert/key.pem" -out "$cert/cert.pem" 2>/dev/null
+  # Mono keeps one trusted certificate per subject: an older one for updates.example must go first.
+  rm -f "$HOME/.config/.mono/new-certs/Trust/$(openssl x509 -subject_hash -noout -in "$cert/cert.pem").0"
   cert-sync --user "$cert/cert.pem" >/dev/null
 fi
 
