@@ -18,6 +18,7 @@ if [ ! -f "$cert/cert.pem" ]; then
   # Mono keeps one trusted certificate per subject: an older one for updates.example must go first.
   rm -f "$HOME/.config/.mono/new-certs/Trust/$(openssl x509 -subject_hash -noout -in "$cert/cert.pem").0"
   cert-sync --user "$cert/cert.pem" >/dev/null
+  pkill -f 's_server -accept 127.0.0.1:443' || true
 fi
 
 [ -f "$www/update.exe" ] || mcs -out:"$www/update.exe" "$here/updater/Updater.cs" >/dev/null
