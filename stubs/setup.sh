@@ -12,11 +12,7 @@ fi
 bash "$here/update-server.sh"
 
 if ! pgrep -f "icecast2 -b -c $here/icecast.xml" >/dev/null; then
-  pkill -x icecast2 || true
-  for i in $(seq 50); do
-    (echo > /dev/tcp/127.0.0.1/8000) 2>/dev/null || break
-    sleep 0.1
-  done
+  pkill -x icecast2 && while (echo > /dev/tcp/127.0.0.1/8000) 2>/dev/null; do sleep 0.1; done
   icecast2 -b -c "$here/icecast.xml" >/dev/null
 fi
 for i in $(seq 50); do

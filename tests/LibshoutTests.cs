@@ -26,12 +26,12 @@ namespace LanreLix.Tests
             return shout;
         }
 
-        // Feeds frames in the background until stopped, as a streaming source does.
-        static CancellationTokenSource Stream(Libshout shout)
+        // Feeds frames in the background, as a streaming source does, until the returned action stops it.
+        static Action Stream(Libshout shout)
         {
-            var stop = new CancellationTokenSource();
-            Task.Run(() => { while (!stop.IsCancellationRequested) shout.Send(Helpers.Frame(), 417); });
-            return stop;
+            var cancel = new CancellationTokenSource();
+            var sending = Task.Run(() => { while (!cancel.IsCancellationRequested) shout.Send(Helpers.Frame(), 417); });
+            return () => { cancel.Cancel(); sending.Wait(); };
         }
 
         static byte[] Listen(string mount, int count)
@@ -96,7 +96,7 @@ namespace LanreLix.Tests
 
             var stop = Stream(shout);
             var heard = Listen(mount, 4096);
-            stop.Cancel();
+            stop();
             int frame = Array.IndexOf(heard, (byte)0xFF);
             Assert.InRange(frame, 0, 4096 - 421);
             Assert.Equal(new byte[] { 0xFF, 0xFB, 0x90, 0xFF, 0xFB, 0x90 }, new[] { heard[frame], heard[frame + 1], heard[frame + 2], heard[frame + 417], heard[frame + 418], heard[frame + 419] });
@@ -132,7 +132,7 @@ namespace LanreLix.Tests
 
             Assert.True(Helpers.WaitFor(() => Helpers.Source(mount)?["bitrate"] != null));
             var source = Helpers.Source(mount);
-            stop.Cancel();
+            stop();
             Assert.Equal("Test radio", (string)source["server_name"]);
             Assert.Equal("Test description", (string)source["server_description"]);
             Assert.Equal("Test genre", (string)source["genre"]);
@@ -152,7 +152,7 @@ namespace LanreLix.Tests
             Assert.True(Helpers.WaitFor(() => Helpers.Source(mount) != null));
             shout.SetMeta("song", "Artist - Title");
             Assert.True(Helpers.WaitFor(() => (string)Helpers.Source(mount)["title"] == "Artist - Title"));
-            stop.Cancel();
+            stop();
             shout.Close();
         }
 

@@ -31,6 +31,9 @@ namespace LanreLix.Tests
 
         public void Dispose()
         {
+            if (!Main.IsPaused)
+                Ui.Run(() => Ui.Control<Button>(Main, "btn_pause").PerformClick());
+            Thread.Sleep(500);
             typeof(Main).GetField("_currentTrack", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Thread.Sleep(500);
             Ui.Run(() => Main.Dispose());
