@@ -68,7 +68,7 @@ namespace LanreLix.Tests
                 File.Delete(file);
             foreach (var name in names)
                 Helpers.WriteMp3(Path.Combine(fixture.Music, name + ".mp3"), seconds);
-            Assert.True(Helpers.WaitFor(() => Listed().Length == names.Length && names.All(n => Listed().Any(l => l.StartsWith(n + ".mp3")))), string.Join("|", Listed()) + " / " + string.Join("|", Directory.GetFiles(fixture.Music)) + " / " + string.Join("|", Directory.GetFileSystemEntries(AppDomain.CurrentDomain.BaseDirectory)));
+            Assert.True(Helpers.WaitFor(() => Listed().Length == names.Length && names.All(n => Listed().Any(l => l.StartsWith(n + ".mp3")))));
             return Listed().Select(l => l.Substring(0, l.IndexOf(".mp3"))).ToArray();
         }
 
