@@ -61,7 +61,7 @@ namespace icecastSource
         static extern void shout_shutdown();
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-        static extern IntPtr shout_version(IntPtr major, IntPtr minor, IntPtr patch);
+        static extern IntPtr shout_version(int major, int minor, int patch);
 
         [DllImport("libshout-3.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
         static extern IntPtr shout_new();
@@ -248,7 +248,7 @@ namespace icecastSource
         /// </summary>
         public static string GetVersion()
         {
-            return Marshal.PtrToStringAnsi(shout_version(IntPtr.Zero, IntPtr.Zero, IntPtr.Zero));
+            return Marshal.PtrToStringAnsi(shout_version(0, 0, 0));
         }
 
         /// <summary>
