@@ -41,6 +41,16 @@ namespace LanreLix.Tests
             }
         }
 
+        // Gives Main a fresh current directory and the settings that the update-server stand-in serves, as at start.
+        public static string PrepareStart()
+        {
+            Main.currentDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Main.currentDirectory);
+            using (var client = new WebClient())
+                Program.LauncherSettings = client.DownloadString("https://updates.example/cdn/app/settings.json");
+            return Main.currentDirectory;
+        }
+
         public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)
         {
             var end = DateTime.Now.AddMilliseconds(milliseconds);

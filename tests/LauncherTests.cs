@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -10,16 +9,12 @@ namespace LanreLix.Tests
 {
     public class LauncherTests : IDisposable
     {
-        readonly string directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        readonly string directory = Helpers.PrepareStart();
         readonly string updater;
 
         public LauncherTests()
         {
-            Directory.CreateDirectory(directory);
-            Main.currentDirectory = directory;
             updater = Path.Combine(directory, "update.exe");
-            using (var client = new WebClient())
-                Program.LauncherSettings = client.DownloadString("https://updates.example/cdn/app/settings.json");
         }
 
         public void Dispose() => Directory.Delete(directory, true);

@@ -19,10 +19,7 @@ namespace LanreLix.Tests
 
         public PlayerFixture()
         {
-            Main.currentDirectory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Main.currentDirectory);
-            using (var client = new WebClient())
-                Program.LauncherSettings = client.DownloadString("https://updates.example/cdn/app/settings.json");
+            Helpers.PrepareStart();
             if (Directory.Exists(Music))
                 Directory.Delete(Music, true);
             typeof(Main).GetProperty("Tracks", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<Track>());
