@@ -121,6 +121,14 @@ namespace LanreLix.Tests
                 Assert.Contains("<public>1</public>", client.DownloadString("http://127.0.0.1:8000/admin/stats?mount=/" + playerId));
             int position = Position();
             Assert.True(Helpers.WaitFor(() => Position() > position));
+
+            // Picking the playing track again starts it over, and the loop that played it ends.
+            Assert.True(Helpers.WaitFor(() => Played().TotalSeconds > 1));
+            Pick(name);
+            var playing = main.StreamTask;
+            Assert.True(Helpers.WaitFor(() => Played().TotalSeconds < 1));
+            Pick(name);
+            Assert.True(Helpers.WaitFor(() => playing.IsCompleted));
         }
     
         TimeSpan Played() => ((Track)typeof(Main).GetField("_currentTrack", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Reader.CurrentTime;

@@ -235,12 +235,14 @@ namespace icecastSource
         }
 
         /// <summary>
-        /// The handle is released only when the close succeeds. After that, no call on this
-        /// instance may be made, because it would pass a freed handle.
+        /// The handle is released even when the close fails, for example on a handle that never
+        /// connected. After that, no call on this instance may be made, because it would pass a
+        /// freed handle.
         /// </summary>
         public void Close()
         {
-            if (shout_close(_instance) == 0) { shout_free(_instance); }
+            shout_close(_instance);
+            shout_free(_instance);
         }
 
         /// <summary>
@@ -252,7 +254,8 @@ namespace icecastSource
         }
 
         /// <summary>
-        /// Builds a NUL-terminated ASCII copy in unmanaged memory and passes the pointer. ASCII
+        /// Builds a NUL-terminated ASCII copy in unmanaged memory, passes the pointer and frees the
+        /// copy, since the library keeps its own. ASCII
         /// encoding turns characters outside 0-127 into '?', so a non-ASCII host name reaches the
         /// library altered. A null host throws from GetBytes before any native call.
         /// </summary>
@@ -266,7 +269,9 @@ namespace icecastSource
             newBytes[newBytes.Length - 1] = 0; // NULL terminated byte array
             IntPtr ptr = Marshal.AllocHGlobal(newBytes.Length);
             Marshal.Copy(newBytes, 0, ptr, newBytes.Length);
-            if (shout_set_host(_instance, ptr) != 0) { throw new IOException(GetError()); }
+            int result = shout_set_host(_instance, ptr);
+            Marshal.FreeHGlobal(ptr);
+            if (result != 0) { throw new IOException(GetError()); }
         }
 
         /// <summary>

@@ -37,6 +37,7 @@ namespace LanreLix
         public static string currentDirectory = Environment.CurrentDirectory;
         private static Track _currentTrack = null;
         private static Task _streamTask = null;
+        private static int _playNumber = 0;
         Libshout icecast;
         static int LastDelay = 0; 
 
@@ -128,7 +129,7 @@ namespace LanreLix
 
             foreach (ListViewItem tlItem in trackListView.Items)
             {
-                if (songs.FirstOrDefault(p => p.Contains(tlItem.Text)) == null)
+                if (songs.FirstOrDefault(p => Path.GetFileName(p) == tlItem.Text) == null)
                     trackListView.Items.Remove(tlItem);
             }
 
@@ -141,6 +142,7 @@ namespace LanreLix
 
         async void PlayTrack(Track track)
         {
+            int play = System.Threading.Interlocked.Increment(ref _playNumber);
             _currentTrack = track;
 
             if (icecast == null)
@@ -165,7 +167,7 @@ namespace LanreLix
                 lb_trackname.Text = TrackName;
             }));
 
-            while (_currentTrack == track)
+            while (_currentTrack == track && play == _playNumber)
             {
                 if (!IsPaused)
                 {
