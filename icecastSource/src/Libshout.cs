@@ -472,8 +472,7 @@ namespace icecastSource
         /// </summary>
         public bool IsConnected()
         {
-            int code = shout_get_connected(_instance);
-            return code == -7;
+            return shout_get_connected(_instance) == (int)SHOUTERR.CONNECTED;
         }
 
         public void SetPublic(bool isPublic)
