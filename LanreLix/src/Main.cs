@@ -1,8 +1,6 @@
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NAudio.Wave;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -11,8 +9,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using icecastSource;
-using System.Net.Http;
-using System.Net.Http.Headers;
 
 namespace LanreLix
 {
@@ -22,7 +18,7 @@ namespace LanreLix
         public Task StreamTask
         {
             get { return _streamTask; }
-            private set { if (_streamTask == null) _streamTask = value; else _streamTask = value; }
+            private set { _streamTask = value; }
         }
 
         string HashToMD5(string file)
@@ -45,8 +41,7 @@ namespace LanreLix
         
         public Main()
         {
-            string LaunchSettings = Program.LauncherSettings;
-            JObject JsonOb = JObject.Parse(LaunchSettings);
+            JObject JsonOb = JObject.Parse(Program.LauncherSettings);
 
             if (File.Exists(currentDirectory + "\\update.exe"))
             {
@@ -113,7 +108,7 @@ namespace LanreLix
 
                                 Tracks.Add(track);
                         
-                                var item = new ListViewItem(new string[] { $"{track.Name}", $"{track.TotalLenght.ToString(@"hh\:mm\:ss")}" });
+                                var item = new ListViewItem(new string[] { track.Name, track.TotalLength.ToString(@"hh\:mm\:ss") });
                         
                                 trackListView.Items.Add(item);
                             }
@@ -157,7 +152,7 @@ namespace LanreLix
             }
             catch
             {
-                MessageBox.Show($"Не удалось запустить трек", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show("Не удалось запустить трек", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
@@ -198,7 +193,6 @@ namespace LanreLix
                             {
                                 if (!trackBar1.Capture)
                                     trackBar1.Value = TimePercent;
-                                return;
                             }));
 
                         }
@@ -225,8 +219,8 @@ namespace LanreLix
             if (Tracks.Count == 0)
                 return;
 
-            int nextTrackId = PingPong(Tracks.IndexOf(_currentTrack), 0, Tracks.Count - 1, false);
-            Track nextTrack = (Tracks[nextTrackId]);
+            int nextTrackId = CycleIndex(Tracks.IndexOf(_currentTrack), 0, Tracks.Count - 1, false);
+            Track nextTrack = Tracks[nextTrackId];
 
             StreamTask = Task.Run(() => PlayTrack(nextTrack));
         }
@@ -236,15 +230,15 @@ namespace LanreLix
             if (Tracks.Count == 0)
                 return;
 
-            int nextTrackId = PingPong(Tracks.IndexOf(_currentTrack), 0, Tracks.Count - 1, true);
-            Track nextTrack = (Tracks[nextTrackId]);
+            int nextTrackId = CycleIndex(Tracks.IndexOf(_currentTrack), 0, Tracks.Count - 1, true);
+            Track nextTrack = Tracks[nextTrackId];
 
             StreamTask = Task.Run(() => PlayTrack(nextTrack));
         }
 
-        public static int PingPong(int value, int min, int max, bool revers = false)
+        public static int CycleIndex(int value, int min, int max, bool reverse = false)
         {
-            value += revers ? -1 : 1;
+            value += reverse ? -1 : 1;
             if (value > max) value = min;
             if (value < min) value = max;
             return value;
@@ -281,8 +275,7 @@ namespace LanreLix
 
         private void Main_Load(object sender, EventArgs e)
         {
-            string LaunchSettings = Program.LauncherSettings;
-            JObject JsonOb = JObject.Parse(LaunchSettings);
+            JObject JsonOb = JObject.Parse(Program.LauncherSettings);
             this.Text = "GalveTro version: " + (string)JsonOb["SettingsLauncher"]["Version"];
         }
     }
@@ -290,7 +283,7 @@ namespace LanreLix
     public class Track
     {
         public string Name { get; set; }
-        public TimeSpan TotalLenght { get; set; }
+        public TimeSpan TotalLength { get; set; }
 
         public string FullPath { get; set; }
 
@@ -310,7 +303,7 @@ namespace LanreLix
         public Track(string name, TimeSpan totalTime, string fullpath)
         {
             Name = name;
-            TotalLenght = totalTime;
+            TotalLength = totalTime;
             FullPath = fullpath;
         }
 
