@@ -20,7 +20,7 @@ namespace LanreLix
             this.trackBar1 = new System.Windows.Forms.TrackBar();
             this.trackListView = new System.Windows.Forms.ListView();
             this.track_name = new System.Windows.Forms.ColumnHeader();
-            this.track_lenght = new System.Windows.Forms.ColumnHeader();
+            this.track_length = new System.Windows.Forms.ColumnHeader();
             this.lb_trackname = new System.Windows.Forms.Label();
             this.cb_repeat = new System.Windows.Forms.CheckBox();
             this.pictureBox1 = new System.Windows.Forms.PictureBox();
@@ -49,7 +49,7 @@ namespace LanreLix
             this.trackListView.Alignment = System.Windows.Forms.ListViewAlignment.Default;
             this.trackListView.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.track_name,
-            this.track_lenght});
+            this.track_length});
             this.trackListView.FullRowSelect = true;
             this.trackListView.HideSelection = false;
             this.trackListView.Location = new System.Drawing.Point(0, 68);
@@ -67,11 +67,11 @@ namespace LanreLix
             this.track_name.Text = "Название";
             this.track_name.Width = 242;
             // 
-            // track_lenght
+            // track_length
             // 
-            this.track_lenght.Text = "Длительность";
-            this.track_lenght.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
-            this.track_lenght.Width = 86;
+            this.track_length.Text = "Длительность";
+            this.track_length.TextAlign = System.Windows.Forms.HorizontalAlignment.Center;
+            this.track_length.Width = 86;
             // 
             // lb_trackname
             // 
@@ -173,7 +173,7 @@ namespace LanreLix
         private System.Windows.Forms.BindingSource bindingSource1;
         private System.Windows.Forms.ListView trackListView;
         private System.Windows.Forms.ColumnHeader track_name;
-        private System.Windows.Forms.ColumnHeader track_lenght;
+        private System.Windows.Forms.ColumnHeader track_length;
         private System.Windows.Forms.Label lb_trackname;
         private System.Windows.Forms.CheckBox cb_repeat;
         private System.Windows.Forms.PictureBox pictureBox1;
